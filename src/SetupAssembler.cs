@@ -42,7 +42,7 @@ namespace Com.Beltetro.RD.TotalInput
 					Process cabBuilder=new Process();
 					if(File.Exists(sArr[0]+"cabwiz.exe"))
 					{
-						cabBuilder.StartInfo.FileName="\""+sArr[0]+"cabwiz.exe\"";
+						cabBuilder.StartInfo.FileName=sArr[0]+"cabwiz.exe";
 						cabBuilder.StartInfo.Arguments="\""+sArr[0]+"TotalInput_PPC.inf\"  /dest \""+sArr[0]+"\"  /cpu ARMV4 ARM SH3 MIPS X86 WCE420X86";
 						cabBuilder.Start();
 						cabBuilder.WaitForExit();
@@ -52,7 +52,7 @@ namespace Com.Beltetro.RD.TotalInput
 						installer.Start();
 						installer.WaitForExit();
 						Process cleaner=new Process();
-						cleaner.StartInfo.FileName="\""+sArr[0]+"Clean.bat\"";
+						cleaner.StartInfo.FileName=sArr[0]+"Clean.bat";
 						cleaner.StartInfo.Arguments="\""+sArr[0]+"\"";
 						cleaner.Start();
 						cleaner.WaitForExit();
@@ -68,7 +68,7 @@ namespace Com.Beltetro.RD.TotalInput
 					installer.Start();
 					installer.WaitForExit();
 					Process cleaner=new Process();
-					cleaner.StartInfo.FileName="\""+sArr[0]+"CleanNet.bat\"";
+					cleaner.StartInfo.FileName=sArr[0]+"CleanNet.bat";
 					cleaner.StartInfo.Arguments="\""+sArr[0]+"\"";
 					cleaner.Start();
 					cleaner.WaitForExit();
