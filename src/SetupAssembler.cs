@@ -18,7 +18,7 @@ namespace Com.Beltetro.RD.TotalInput
 			try
 			{
 				// A missing argument or a string without "~" throws here and is swallowed by the
-				// catch, so the helper exits silently.
+				// catch, so the helper exits silently with exit code 1.
 				string sArg=args[0];
 				string[] sArr;
 				Char[] chrArr={'~'};
@@ -46,6 +46,7 @@ namespace Com.Beltetro.RD.TotalInput
 						cabBuilder.StartInfo.Arguments="\""+sArr[0]+"TotalInput_PPC.inf\"  /dest \""+sArr[0]+"\"  /cpu ARMV4 ARM SH3 MIPS X86 WCE420X86";
 						cabBuilder.Start();
 						cabBuilder.WaitForExit();
+						if(cabBuilder.ExitCode!=0) throw new Exception("cabwiz.exe failed");
 						Process installer=new Process();
 						installer.StartInfo.FileName="CEAppMgr.exe";
 						installer.StartInfo.Arguments="\""+sArr[0]+"Setup.ini\"";
@@ -78,13 +79,13 @@ namespace Com.Beltetro.RD.TotalInput
 				if(sArr[1]=="2")
 				{
 					// Deleting the running executable from itself fails on Windows; the error is
-					// swallowed.
+					// reported with exit code 1.
 					File.Delete(sArr[0]+"SetupAssembler.exe");
 				}
 			}
 			catch
 			{
-				//Do nothing
+				Environment.ExitCode=1;
 			}
 		}
 	}

@@ -21,6 +21,10 @@ mode0_builds_installs_cleans() {
 	out=$(mono "$exe" "$d~0") && [[ $out == *"wrote ${d}TotalInput_PPC.X86.CAB"*"installs ${d}TotalInput_PPC.ARMV4.CAB from ${d}Setup.ini"*"installs ${d}TotalInput_PPC.X86.CAB"*"Clean.bat: $d" ]] &&
 		[ ! -e "${d}Clean.bat" ] && [ -f "${d}Config.ini" ]
 }
+mode0_stops_when_cabwiz_fails() {
+	new; bat Clean.bat; cp stubs/cabwiz.exe "$d"; touch "${d}Old.CAB"; echo CabFiles=Old.CAB > "${d}Setup.ini"
+	! out=$(mono "$exe" "$d~0" 2>&1) && [[ $out != *installs* ]] && [ -e "${d}Clean.bat" ]
+}
 mode1_installs_network_and_cleans() {
 	new; bat CleanNet.bat; touch "${d}Net.CAB"; echo CabFiles=Net.CAB > "${d}SetupNet.ini"
 	out=$(mono "$exe" "$d~1") && [[ $out == *"installs ${d}Net.CAB from ${d}SetupNet.ini"*"CleanNet.bat: $d" ]] && [ ! -e "${d}CleanNet.bat" ]
@@ -30,8 +34,8 @@ mode2_deletes_own_copy() {
 	mono "${d}SetupAssembler.exe" "$d~2" && [ "$(ls "$d")" = Config.ini ]
 }
 mistakes_do_nothing() {
-	new; (cd "$d" && mono "$exe" && mono "$exe" "$d" && mono "$exe" "$d~9") && [ -z "$(ls -A "$d")" ]
+	new; (cd "$d" && ! mono "$exe" && ! mono "$exe" "$d" && ! mono "$exe" "${d}no/~0" && mono "$exe" "$d~9") && [ -z "$(ls -A "$d")" ]
 }
-for t in mode0_writes_config_only mode0_builds_installs_cleans mode1_installs_network_and_cleans mode2_deletes_own_copy mistakes_do_nothing; do ok $t; done
+for t in mode0_writes_config_only mode0_builds_installs_cleans mode0_stops_when_cabwiz_fails mode1_installs_network_and_cleans mode2_deletes_own_copy mistakes_do_nothing; do ok $t; done
 echo "$pass passed, $fail failed"
 [ $fail = 0 ]
