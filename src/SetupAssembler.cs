@@ -21,8 +21,7 @@ namespace Com.Beltetro.RD.TotalInput
 				// catch, so the helper exits silently with exit code 1.
 				string sArg=args[0];
 				string[] sArr;
-				Char[] chrArr={'~'};
-				sArr=sArg.Split(chrArr);
+				sArr=sArg.Split('~');
 				// Modes run independently; any value other than 0, 1 or 2 does nothing.
 				if(sArr[1]=="0")
 				{
